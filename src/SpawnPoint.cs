@@ -1,0 +1,87 @@
+using MelonLoader;
+using ModThatIsNotMod;
+using UnityEngine;
+using Il2CppDummyDLL;
+using ModThatIsNotMod.MonoBehaviours;
+using System.Collections.Generic;
+using System;
+
+namespace the_backrooms
+{
+    /// <summary>
+    /// A grid cell that places one random wall prefab when Create is called.
+    /// </summary>
+    public class SpawnPoint : MonoBehaviour
+    {
+        public string deez = "nuts";
+
+        List<GameObject> horizontalPrefabs = new List<GameObject>();
+        List<GameObject> verticalPrefabs = new List<GameObject>();
+        
+        /// <summary>
+        /// Returns true or false with equal chance, since Range with ints excludes the upper bound
+        /// 2.
+        /// </summary>
+        bool isHorizontal() {
+            var roll = UnityEngine.Random.Range(0, 2);
+            if (roll == 1)
+            {
+                return true;
+            }
+            else {
+                return false;
+            }   
+        }
+
+        public SpawnPoint(IntPtr intPtr) : base(intPtr) { }
+
+        private void Awake()
+        {
+            CustomMonoBehaviourHandler.SetFieldValues(this);
+        }
+
+        /// <summary>
+        /// The first 40 prefab slots count as horizontal and the rest as vertical.
+        /// </summary>
+        public void Initialize() {
+            RFX4_TransformMotion PrefabPrefabs = gameObject.GetComponent<RFX4_TransformMotion>();
+            for (var i = 0; i < PrefabPrefabs.EffectsOnCollision.Length; i++) {
+                if (i < 40) {
+                    horizontalPrefabs.Add(PrefabPrefabs.EffectsOnCollision[i]);
+                }
+                else {
+                    verticalPrefabs.Add(PrefabPrefabs.EffectsOnCollision[i]);
+                }
+            };
+            // Removing the holder means a second Initialize call on this point would fail.
+            Destroy(PrefabPrefabs);
+        }
+
+        public GameObject Create(Transform parent)
+        {
+            Initialize();
+
+            // A new System.Random is seeded from the clock, so points created within the same tick
+            // may pick the same prefab indices.
+            var rdmPrefab = new System.Random();
+
+
+            var rdm0To39 = rdmPrefab.Next(horizontalPrefabs.Count);
+
+            var rdm40To74 = rdmPrefab.Next(verticalPrefabs.Count);
+
+            if (isHorizontal()) {
+                // The prefab's own rotation is kept and only its position is taken from this
+                // point.
+                GameObject horiz = Instantiate(horizontalPrefabs[rdm0To39], gameObject.transform.position, horizontalPrefabs[rdm0To39].transform.rotation, parent);
+                return horiz;
+            }
+            
+            else 
+            {
+                GameObject vert = Instantiate(verticalPrefabs[rdm40To74], gameObject.transform.position, verticalPrefabs[rdm40To74].transform.rotation, parent);
+                return vert;
+            }
+        }
+    }
+}
