@@ -1,3 +1,7 @@
+using MelonLoader;
+
+[assembly: MelonInfo(typeof(the_backrooms.the_backrooms), the_backrooms.BuildInfo.Name, the_backrooms.BuildInfo.Version, the_backrooms.BuildInfo.Author, the_backrooms.BuildInfo.DownloadLink)]
+
 namespace the_backrooms
 {
     /// <summary>

@@ -78,12 +78,12 @@ namespace the_backrooms
         public static Vector3[] DeserializeMesh(byte[] bytes)
         {
             var VectorSize = 3 * 4;
-            // Integer division drops a trailing partial vector from the count, though the loop
-            // below still reaches it.
+            // Integer division drops a trailing partial vector from the count, and the loop below
+            // stops before it.
             var arrSize = bytes.Length / VectorSize;
             var vectors = new Vector3[arrSize];
 
-            for(var i = 0; i < bytes.Length; i += VectorSize)
+            for(var i = 0; i + VectorSize <= bytes.Length; i += VectorSize)
             {
                 vectors[i / VectorSize] = DebyteV3(bytes, i);
             }
