@@ -41,7 +41,7 @@ namespace Example
     /// </summary>
     public class Level
     {
-        public static readonly Mesh Panel = new Mesh { vertices = new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 3, 0), new Vector3(0, 3, 0) } };
+        public static readonly Mesh Panel = new Mesh { vertices = new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 3, 0), new Vector3(0, 3, 0) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
         public readonly Material WallMaterial = new Material();
         public readonly GameObject Root = new GameObject("Level");
         public readonly GameObject SpawnPointPrefab = new GameObject("SpawnPoint");
@@ -102,9 +102,10 @@ namespace Example
             Console.WriteLine("Progress: " + level.WallGen.progress);
             foreach (var sector in level.Sectors)
             {
-                var vertices = sector.GetComponent<MeshFilter>().sharedMesh?.vertices ?? new Vector3[0];
+                var mesh = sector.GetComponent<MeshFilter>().sharedMesh ?? new Mesh();
+                var vertices = mesh.vertices;
                 var extent = vertices.Length == 0 ? "" : $", x {vertices.Min(v => v.x)} to {vertices.Max(v => v.x)}, z {vertices.Min(v => v.z)} to {vertices.Max(v => v.z)}";
-                Console.WriteLine($"{sector.name}: {sector.transform.childCount} walls, merged mesh of {vertices.Length} vertices{extent}");
+                Console.WriteLine($"{sector.name}: {sector.transform.childCount} walls, merged mesh of {vertices.Length} vertices and {mesh.triangles.Length / 3} triangles{extent}");
             }
             Console.WriteLine($"Walls under the wall parent: {level.WallParent.transform.childCount}");
             Console.WriteLine($"Spawn points left in the level: {level.Root.GetComponentsInChildren<SpawnPoint>().Length}");

@@ -17,6 +17,9 @@ namespace the_backrooms
 
         List<GameObject> horizontalPrefabs = new List<GameObject>();
         List<GameObject> verticalPrefabs = new List<GameObject>();
+        // One generator for all points, so points created within the same tick still pick
+        // different prefab indices.
+        static System.Random rdmPrefab = new System.Random();
         
         /// <summary>
         /// Returns true or false with equal chance, since Range with ints excludes the upper bound
@@ -60,10 +63,6 @@ namespace the_backrooms
         public GameObject Create(Transform parent)
         {
             Initialize();
-
-            // A new System.Random is seeded from the clock, so points created within the same tick
-            // may pick the same prefab indices.
-            var rdmPrefab = new System.Random();
 
 
             var rdm0To39 = rdmPrefab.Next(horizontalPrefabs.Count);

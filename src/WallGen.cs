@@ -40,6 +40,7 @@ namespace the_backrooms
         public static bool isHost;
 
         private Material wallMaterial;
+        private int[] receivedTriangles = new int[0];
         public WallGen(IntPtr intPtr) : base(intPtr) { }
 
         private void Awake()
@@ -117,6 +118,11 @@ namespace the_backrooms
             }
             else if (isNetworked && !isHost) {
             }
+        }
+
+        private void OnDestroy()
+        {
+            receiveData -= OnVertexDataReceived;
         }
 
         /// <summary>
@@ -206,9 +212,10 @@ namespace the_backrooms
                             howManyPipez++;
                         }
 
-                        // Every wall's local vertices are sent, so a client can rebuild the same
-                        // wall shapes.
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices));
+                        // Every wall's triangles are sent, then its vertices in world space, so a
+                        // client can rebuild the same walls in the same places.
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < instanceDivided + instanceDivided)
@@ -221,7 +228,8 @@ namespace the_backrooms
                             howManyPipez++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < instanceDivided + instanceDivided + instanceDivided)
@@ -234,7 +242,8 @@ namespace the_backrooms
                             howManyPipez++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < instanceDivided + instanceDivided + instanceDivided + instanceDivided)
@@ -247,7 +256,8 @@ namespace the_backrooms
                             howManyPipez++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
                     }
 
                     else
@@ -260,7 +270,8 @@ namespace the_backrooms
                             howManyPipez++;
                         }
                         
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
                     }
 
                     walls.Add(createdSpawn);
@@ -281,17 +292,23 @@ namespace the_backrooms
         }
 
         public enum NetworkMessageType : byte {
-            VERTEXDATA
+            VERTEXDATA,
+            TRIANGLEDATA
         }
 
         /// <summary>
-        /// Clients rebuild each wall from its vertex positions only; no triangles are sent.
+        /// Clients rebuild each wall from its world-space vertices and the triangles sent just before them.
         /// </summary>
         public void OnVertexDataReceived(NetworkMessageType _netType, byte[] _data) {
             if (isNetworked && !isHost) {
-                
+                if (_netType == NetworkMessageType.TRIANGLEDATA) {
+                    receivedTriangles = Enumerable.Range(0, _data.Length / 4).Select(i => BitConverter.ToInt32(_data, i * 4)).ToArray();
+                    return;
+                }
+
                 var meshInfo = new Mesh();
                 meshInfo.vertices = ExtensionStuff.DeserializeMesh(_data);
+                meshInfo.triangles = receivedTriangles;
                 var gameObjectData = new GameObject("Wall");
                 
                 var meshFilter = gameObjectData.AddComponent<MeshFilter>();

@@ -216,6 +216,8 @@ namespace UnityEngine
 
         public Matrix4x4 localToWorldMatrix => new Matrix4x4 { numerics = World };
 
+        public Vector3 TransformPoint(Vector3 point) => Vector3.From(N.Vector3.Transform(point.Numerics, World));
+
         public Vector3 position
         {
             get => Vector3.From(World.Translation);
@@ -238,15 +240,26 @@ namespace UnityEngine
     public class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
+        public int[] triangles = new int[0];
 
-        /// <summary>Concatenates the meshes' vertices, each through its matrix when useMatrices; a null mesh is skipped.</summary>
+        /// <summary>
+        /// Concatenates the meshes' vertices, each through its matrix when useMatrices, and their triangles, each index
+        /// moved past the vertices before it; a null mesh is skipped.
+        /// </summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
         {
-            vertices = combine.Where(instance => instance.mesh != null)
-                .SelectMany(instance => instance.mesh.vertices.Select(v => useMatrices
+            var meshes = combine.Where(instance => instance.mesh != null).ToList();
+            vertices = meshes.SelectMany(instance => instance.mesh.vertices.Select(v => useMatrices
                     ? Vector3.From(N.Vector3.Transform(v.Numerics, instance.transform.numerics))
                     : v))
                 .ToArray();
+            var offset = 0;
+            triangles = meshes.SelectMany(instance =>
+            {
+                var moved = instance.mesh.triangles.Select(index => index + offset).ToArray();
+                offset += instance.mesh.vertices.Length;
+                return moved;
+            }).ToArray();
         }
     }
 

@@ -35,6 +35,13 @@ namespace Tests
 
         static int[] ChildCounts(IEnumerable<GameObject> objects) => objects.Select(o => o.transform.childCount).ToArray();
 
+        static List<Transform> Walls(Level level) => level.Sectors.Append(level.WallParent)
+            .SelectMany(h => Enumerable.Range(0, h.transform.childCount).Select(h.transform.GetChild)).ToList();
+
+        static IEnumerable<Vector3> Sorted(IEnumerable<Vector3> vertices) => vertices.OrderBy(v => v.x).ThenBy(v => v.y).ThenBy(v => v.z);
+
+        static IEnumerable<Vector3> WorldVertices(Level level) => Walls(level).SelectMany(wall => Level.Panel.vertices.Select(wall.TransformPoint));
+
         [Fact]
         public void ModLoadRegistersTheBehaviours()
         {
@@ -59,8 +66,7 @@ namespace Tests
             Assert.Equal(new Vector3(3, 0, -0.005f), points.GetChild(0).position);
             Assert.Equal(new Vector3(-0.005f, 0, 3), points.GetChild(131).position);
             Assert.Empty(level.Root.GetComponentsInChildren<SpawnPoint>());
-            var holders = level.Sectors.Append(level.WallParent);
-            var walls = holders.SelectMany(h => Enumerable.Range(0, h.transform.childCount).Select(h.transform.GetChild)).ToList();
+            var walls = Walls(level);
             Assert.Equal(200, walls.Select(wall => wall.position).Distinct().Count());
             Assert.Equal(5, level.WallParent.transform.childCount);
             Assert.All(walls.Where(wall => wall.parent == level.WallParent.transform), wall => Assert.Contains("Graffiti", wall.gameObject.name));
@@ -120,26 +126,30 @@ namespace Tests
         }
 
         [Fact]
-        public void HostSendsEachWallsLocalVertices()
+        public void HostSendsEachWallsTrianglesThenWorldVertices()
         {
-            var sent = new List<byte[]>();
+            var sent = new List<(WallGen.NetworkMessageType type, byte[] data)>();
             WallGen.isNetworked = WallGen.isHost = true;
-            WallGen.sendData = (type, data) =>
-            {
-                Assert.Equal(WallGen.NetworkMessageType.VERTEXDATA, type);
-                sent.Add(data);
-            };
-            new Level().Start();
+            WallGen.sendData = (type, data) => sent.Add((type, data));
+            var level = new Level();
+            level.Start();
 
-            Assert.Equal(200, sent.Count);
-            Assert.All(sent, data => Assert.Equal(Level.Panel.vertices, ExtensionStuff.DeserializeMesh(data)));
+            Assert.Equal(400, sent.Count);
+            Assert.All(sent.Where((message, i) => i % 2 == 0), message =>
+            {
+                Assert.Equal(WallGen.NetworkMessageType.TRIANGLEDATA, message.type);
+                Assert.Equal(Level.Panel.triangles.SelectMany(BitConverter.GetBytes), message.data);
+            });
+            var vertices = sent.Where(message => message.type == WallGen.NetworkMessageType.VERTEXDATA).SelectMany(message => ExtensionStuff.DeserializeMesh(message.data));
+            Assert.Equal(Sorted(WorldVertices(level)), Sorted(vertices));
         }
 
         [Fact]
         public void ClientRebuildsTheHostsWallsThroughTheModule()
         {
             Environment.SetEnvironmentVariable("BONEROOMS_ROLE", "host");
-            new Level().Start();
+            var host = new Level();
+            host.Start();
             WallGen.receiveData = null;
             Environment.SetEnvironmentVariable("BONEROOMS_ROLE", "client");
             var client = new Level();
@@ -154,8 +164,9 @@ namespace Tests
                 var wall = sector.transform.GetChild(39).gameObject;
                 Assert.Equal("Wall", wall.name);
                 Assert.Same(client.WallMaterial, wall.GetComponent<MeshRenderer>().material);
-                Assert.Equal(160, sector.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+                Assert.Equal(240, sector.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
             });
+            Assert.Equal(Sorted(WorldVertices(host)), Sorted(client.Sectors.SelectMany(s => s.GetComponent<MeshFilter>().sharedMesh.vertices)));
         }
 
         [Fact]
