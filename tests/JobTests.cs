@@ -164,6 +164,7 @@ namespace Tests
                 var wall = sector.transform.GetChild(39).gameObject;
                 Assert.Equal("Wall", wall.name);
                 Assert.Same(client.WallMaterial, wall.GetComponent<MeshRenderer>().material);
+                Assert.Equal(160, sector.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
                 Assert.Equal(240, sector.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
             });
             Assert.Equal(Sorted(WorldVertices(host)), Sorted(client.Sectors.SelectMany(s => s.GetComponent<MeshFilter>().sharedMesh.vertices)));
