@@ -47,17 +47,17 @@ namespace the_backrooms
         /// The first 40 prefab slots count as horizontal and the rest as vertical.
         /// </summary>
         public void Initialize() {
-            RFX4_TransformMotion PrefabPrefabs = gameObject.GetComponent<RFX4_TransformMotion>();
-            for (var i = 0; i < PrefabPrefabs.EffectsOnCollision.Length; i++) {
+            RFX4_TransformMotion prefabHolder = gameObject.GetComponent<RFX4_TransformMotion>();
+            for (var i = 0; i < prefabHolder.EffectsOnCollision.Length; i++) {
                 if (i < 40) {
-                    horizontalPrefabs.Add(PrefabPrefabs.EffectsOnCollision[i]);
+                    horizontalPrefabs.Add(prefabHolder.EffectsOnCollision[i]);
                 }
                 else {
-                    verticalPrefabs.Add(PrefabPrefabs.EffectsOnCollision[i]);
+                    verticalPrefabs.Add(prefabHolder.EffectsOnCollision[i]);
                 }
-            };
+            }
             // Removing the holder means a second Initialize call on this point would fail.
-            Destroy(PrefabPrefabs);
+            Destroy(prefabHolder);
         }
 
         public GameObject Create(Transform parent)
@@ -65,21 +65,19 @@ namespace the_backrooms
             Initialize();
 
 
-            var rdm0To39 = rdmPrefab.Next(horizontalPrefabs.Count);
+            var horizontalIndex = rdmPrefab.Next(horizontalPrefabs.Count);
 
-            var rdm40To74 = rdmPrefab.Next(verticalPrefabs.Count);
+            var verticalIndex = rdmPrefab.Next(verticalPrefabs.Count);
 
             if (isHorizontal()) {
                 // The prefab's own rotation is kept and only its position is taken from this
                 // point.
-                GameObject horiz = Instantiate(horizontalPrefabs[rdm0To39], gameObject.transform.position, horizontalPrefabs[rdm0To39].transform.rotation, parent);
-                return horiz;
+                return Instantiate(horizontalPrefabs[horizontalIndex], gameObject.transform.position, horizontalPrefabs[horizontalIndex].transform.rotation, parent);
             }
             
             else 
             {
-                GameObject vert = Instantiate(verticalPrefabs[rdm40To74], gameObject.transform.position, verticalPrefabs[rdm40To74].transform.rotation, parent);
-                return vert;
+                return Instantiate(verticalPrefabs[verticalIndex], gameObject.transform.position, verticalPrefabs[verticalIndex].transform.rotation, parent);
             }
         }
     }
