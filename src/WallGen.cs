@@ -28,7 +28,7 @@ namespace the_backrooms
 
         private List<SpawnPoint> spawnPoints = new List<SpawnPoint>();
         private List<GameObject> walls = new List<GameObject>();
-        private List<GameObject> wallsButCooler = new List<GameObject>();
+        private List<GameObject> receivedWalls = new List<GameObject>();
 
         /// <summary>
         /// Set by the sync module; when null, nothing is sent.
@@ -82,26 +82,26 @@ namespace the_backrooms
             // Subscribe before any data can arrive so that no wall message is missed.
             receiveData += OnVertexDataReceived;
             progress = "Started";
-            RFX4_TransformMotion ways = GetComponent<RFX4_TransformMotion>();
+            RFX4_TransformMotion referenceHolder = GetComponent<RFX4_TransformMotion>();
 
             // Scene references come through the EffectsOnCollision slots in this fixed order:
             // prefab, spawn-point parent, wall parent, then sectors A to E.
-            spawnPointPrefab = ways.EffectsOnCollision[0];
-            spawnPointsObject = ways.EffectsOnCollision[1];
-            parentOfWalls = ways.EffectsOnCollision[2];
+            spawnPointPrefab = referenceHolder.EffectsOnCollision[0];
+            spawnPointsObject = referenceHolder.EffectsOnCollision[1];
+            parentOfWalls = referenceHolder.EffectsOnCollision[2];
 
-            sectorA = ways.EffectsOnCollision[3];
-            sectorB = ways.EffectsOnCollision[4];
-            sectorC = ways.EffectsOnCollision[5];
-            sectorD = ways.EffectsOnCollision[6];
-            sectorE = ways.EffectsOnCollision[7];
+            sectorA = referenceHolder.EffectsOnCollision[3];
+            sectorB = referenceHolder.EffectsOnCollision[4];
+            sectorC = referenceHolder.EffectsOnCollision[5];
+            sectorD = referenceHolder.EffectsOnCollision[6];
+            sectorE = referenceHolder.EffectsOnCollision[7];
 
             // The wall material is taken from the prefab's first wall so that walls rebuilt from
             // network data look the same.
             wallMaterial = spawnPointPrefab.GetComponent<RFX4_TransformMotion>().EffectsOnCollision[0].GetComponent<MeshRenderer>().material;
 
             // The holder component is removed once its references have been read.
-            UnityEngine.Object.Destroy(ways);
+            UnityEngine.Object.Destroy(referenceHolder);
 
             progress = "Called GenerateWalls()";
 
@@ -133,9 +133,9 @@ namespace the_backrooms
         {
             // x steps by 3 along a row of 134 points; z steps by 3 per row and stops adding rows
             // once z reaches 402.
-            var x = 3; var z = 0; var firstZ = 134;
+            var x = 3; var z = 0; var rowEnd = 134;
             progress = "Started creating spawn points";
-            for (var i = 3; i < firstZ; i++) {
+            for (var i = 3; i < rowEnd; i++) {
                 if (x == 0) {
                     // Points on the x = 0 edge are nudged by -0.005 on x, and those on the z = 0
                     // edge by -0.005 on z.
@@ -143,10 +143,10 @@ namespace the_backrooms
                     x += 3;
                     // At the last index of a row the loop limit grows by 134, which starts the
                     // next row.
-                    if (i == (firstZ - 1))
+                    if (i == (rowEnd - 1))
                     {
                         if (z != 402) {
-                            firstZ += 134;
+                            rowEnd += 134;
                             z += 3;
                             x = 0;
                         }
@@ -156,10 +156,10 @@ namespace the_backrooms
                 else if (z == 0) {
                     Instantiate(spawnPointPrefab, new Vector3(x, 0, z - 0.005f), Quaternion.identity, spawnPointsObject.transform);
                     x += 3;
-                    if (i == (firstZ - 1))
+                    if (i == (rowEnd - 1))
                     {
                         if (z != 402) {
-                            firstZ += 134;
+                            rowEnd += 134;
                             z += 3;
                             x = 0;
                         }
@@ -169,10 +169,10 @@ namespace the_backrooms
                 else {
                     Instantiate(spawnPointPrefab, new Vector3(x, 0, z), Quaternion.identity, spawnPointsObject.transform);
                     x += 3;
-                    if (i == (firstZ - 1))
+                    if (i == (rowEnd - 1))
                     {
                         if (z != 402) {
-                            firstZ += 134;
+                            rowEnd += 134;
                             z += 3;
                             x = 0;
                         }
@@ -187,7 +187,7 @@ namespace the_backrooms
                 spawnPoints.Add(spawnPointsObject.transform.GetChild(i).GetComponent<SpawnPoint>());
             }
             progress = "Started creating chunks";
-            var howManyPipez = 0;
+            var movedGraffitiWalls = 0;
             // Each wall uses up one random spawn point, so a point never gets two walls, and the
             // loop stops placing walls once the points run out.
             for (var i = 0; i < instanceLimit; i++)
@@ -195,86 +195,86 @@ namespace the_backrooms
                 if (spawnPoints.Count > 0) {
                     var randomIndex = UnityEngine.Random.Range(0, spawnPoints.Count);
                     var spawnPoint = spawnPoints[randomIndex];
-                    GameObject createdSpawn;
+                    GameObject createdWall;
 
                     // With the default limit of 200 each sector gets 40 walls; any remainder from
                     // the integer division falls into sector E.
-                    var instanceDivided = instanceLimit / 5;
-                    if (i < instanceDivided)
+                    var wallsPerSector = instanceLimit / 5;
+                    if (i < wallsPerSector)
                     {
-                        createdSpawn = spawnPoint.Create(sectorA.transform);
+                        createdWall = spawnPoint.Create(sectorA.transform);
 
                         // Up to five Graffiti walls are moved under parentOfWalls, so they are
                         // left out of the sector merge.
-                        if (createdSpawn.name.Contains("Graffiti") && howManyPipez < 5)
+                        if (createdWall.name.Contains("Graffiti") && movedGraffitiWalls < 5)
                         {
-                            createdSpawn.transform.parent = parentOfWalls.transform;
-                            howManyPipez++;
+                            createdWall.transform.parent = parentOfWalls.transform;
+                            movedGraffitiWalls++;
                         }
 
                         // Every wall's triangles are sent, then its vertices in world space, so a
                         // client can rebuild the same walls in the same places.
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
-                    else if (i < instanceDivided + instanceDivided)
+                    else if (i < wallsPerSector + wallsPerSector)
                     {
-                        createdSpawn = spawnPoint.Create(sectorB.transform);
+                        createdWall = spawnPoint.Create(sectorB.transform);
 
-                        if (createdSpawn.name.Contains("Graffiti") && howManyPipez < 5)
+                        if (createdWall.name.Contains("Graffiti") && movedGraffitiWalls < 5)
                         {
-                            createdSpawn.transform.parent = parentOfWalls.transform;
-                            howManyPipez++;
+                            createdWall.transform.parent = parentOfWalls.transform;
+                            movedGraffitiWalls++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
-                    else if (i < instanceDivided + instanceDivided + instanceDivided)
+                    else if (i < wallsPerSector + wallsPerSector + wallsPerSector)
                     {
-                        createdSpawn = spawnPoint.Create(sectorC.transform);
+                        createdWall = spawnPoint.Create(sectorC.transform);
 
-                        if (createdSpawn.name.Contains("Graffiti") && howManyPipez < 5)
+                        if (createdWall.name.Contains("Graffiti") && movedGraffitiWalls < 5)
                         {   
-                            createdSpawn.transform.parent = parentOfWalls.transform;
-                            howManyPipez++;
+                            createdWall.transform.parent = parentOfWalls.transform;
+                            movedGraffitiWalls++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
-                    else if (i < instanceDivided + instanceDivided + instanceDivided + instanceDivided)
+                    else if (i < wallsPerSector + wallsPerSector + wallsPerSector + wallsPerSector)
                     {
-                        createdSpawn = spawnPoint.Create(sectorD.transform);
+                        createdWall = spawnPoint.Create(sectorD.transform);
 
-                        if (createdSpawn.name.Contains("Graffiti") && howManyPipez < 5)
+                        if (createdWall.name.Contains("Graffiti") && movedGraffitiWalls < 5)
                         {   
-                            createdSpawn.transform.parent = parentOfWalls.transform;
-                            howManyPipez++;
+                            createdWall.transform.parent = parentOfWalls.transform;
+                            movedGraffitiWalls++;
                         }
 
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
                     else
                     {
-                        createdSpawn = spawnPoint.Create(sectorE.transform);
+                        createdWall = spawnPoint.Create(sectorE.transform);
 
-                        if (createdSpawn.name.Contains("Graffiti") && howManyPipez < 5)
+                        if (createdWall.name.Contains("Graffiti") && movedGraffitiWalls < 5)
                         {
-                            createdSpawn.transform.parent = parentOfWalls.transform;
-                            howManyPipez++;
+                            createdWall.transform.parent = parentOfWalls.transform;
+                            movedGraffitiWalls++;
                         }
                         
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdSpawn.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdSpawn.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdSpawn.transform.TransformPoint).ToArray()));
+                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
-                    walls.Add(createdSpawn);
+                    walls.Add(createdWall);
                     spawnPoints.Remove(spawnPoint);
                 }
             }
@@ -306,45 +306,45 @@ namespace the_backrooms
                     return;
                 }
 
-                var meshInfo = new Mesh();
-                meshInfo.vertices = ExtensionStuff.DeserializeMesh(_data);
-                meshInfo.triangles = receivedTriangles;
-                var gameObjectData = new GameObject("Wall");
+                var wallMesh = new Mesh();
+                wallMesh.vertices = ExtensionStuff.DeserializeMesh(_data);
+                wallMesh.triangles = receivedTriangles;
+                var receivedWall = new GameObject("Wall");
                 
-                var meshFilter = gameObjectData.AddComponent<MeshFilter>();
-                var meshRenderer = gameObjectData.AddComponent<MeshRenderer>();
-                var meshCollider = gameObjectData.AddComponent<MeshCollider>();
+                var meshFilter = receivedWall.AddComponent<MeshFilter>();
+                var meshRenderer = receivedWall.AddComponent<MeshRenderer>();
+                var meshCollider = receivedWall.AddComponent<MeshCollider>();
 
-                meshFilter.sharedMesh = meshInfo;
+                meshFilter.sharedMesh = wallMesh;
                 meshRenderer.material = wallMaterial;
-                meshCollider.sharedMesh = meshInfo;
+                meshCollider.sharedMesh = wallMesh;
 
-                wallsButCooler.Add(gameObjectData);
+                receivedWalls.Add(receivedWall);
 
                 // Received walls fill the sectors in order, with instanceLimit / 5 walls each and
                 // any overflow going to sector E.
                 if (sectorA.transform.childCount < (instanceLimit / 5))
                 {
-                    gameObjectData.transform.parent = sectorA.transform;
+                    receivedWall.transform.parent = sectorA.transform;
                 }
                 else if (sectorB.transform.childCount < (instanceLimit / 5))
                 {
-                    gameObjectData.transform.parent = sectorB.transform;
+                    receivedWall.transform.parent = sectorB.transform;
                 }
                 else if (sectorC.transform.childCount < (instanceLimit / 5))
                 {
-                    gameObjectData.transform.parent = sectorC.transform;
+                    receivedWall.transform.parent = sectorC.transform;
                 }
                 else if (sectorD.transform.childCount < (instanceLimit / 5))
                 {
-                    gameObjectData.transform.parent = sectorD.transform;
+                    receivedWall.transform.parent = sectorD.transform;
                 }
                 else {
-                    gameObjectData.transform.parent = sectorE.transform;
+                    receivedWall.transform.parent = sectorE.transform;
                 }
                 // The sectors are merged only after exactly instanceLimit walls have arrived; if
                 // fewer arrive, they are never merged.
-                if (wallsButCooler.Count == instanceLimit) {
+                if (receivedWalls.Count == instanceLimit) {
                     sectorA.GetComponent<MeshCombinerScript>().CombineMeshes();
                     sectorB.GetComponent<MeshCombinerScript>().CombineMeshes();
                     sectorC.GetComponent<MeshCombinerScript>().CombineMeshes();
