@@ -39,7 +39,7 @@ namespace the_backrooms
                 var offset = i * 4 * 3;
                 var vectorBytes = vectors[i].ToBytes();
                 // Each vector always takes exactly 12 bytes, at offset i * 12.
-                System.Buffer.BlockCopy(vectorBytes, 0, bytes, offset, 12);
+                Buffer.BlockCopy(vectorBytes, 0, bytes, offset, 12);
             }
 
             return bytes;
@@ -47,8 +47,7 @@ namespace the_backrooms
 
         public static byte[] ToBytes(this Vector3 vec)
         {
-            var vecArray = new[] { BitConverter.GetBytes(vec.x), BitConverter.GetBytes(vec.y), BitConverter.GetBytes(vec.z) };
-            return vecArray.Flatten();
+            return new[] { BitConverter.GetBytes(vec.x), BitConverter.GetBytes(vec.y), BitConverter.GetBytes(vec.z) }.Flatten();
         }
 
         /// <summary>
