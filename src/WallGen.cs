@@ -211,11 +211,6 @@ namespace the_backrooms
                             createdWall.transform.parent = parentOfWalls.transform;
                             movedGraffitiWalls++;
                         }
-
-                        // Every wall's triangles are sent, then its vertices in world space, so a
-                        // client can rebuild the same walls in the same places.
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < wallsPerSector + wallsPerSector)
@@ -227,9 +222,6 @@ namespace the_backrooms
                             createdWall.transform.parent = parentOfWalls.transform;
                             movedGraffitiWalls++;
                         }
-
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < wallsPerSector + wallsPerSector + wallsPerSector)
@@ -241,9 +233,6 @@ namespace the_backrooms
                             createdWall.transform.parent = parentOfWalls.transform;
                             movedGraffitiWalls++;
                         }
-
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
                     else if (i < wallsPerSector + wallsPerSector + wallsPerSector + wallsPerSector)
@@ -255,9 +244,6 @@ namespace the_backrooms
                             createdWall.transform.parent = parentOfWalls.transform;
                             movedGraffitiWalls++;
                         }
-
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
 
                     else
@@ -269,10 +255,12 @@ namespace the_backrooms
                             createdWall.transform.parent = parentOfWalls.transform;
                             movedGraffitiWalls++;
                         }
-                        
-                        sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
-                        sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
                     }
+
+                    // Every wall's triangles are sent, then its vertices in world space, so a
+                    // client can rebuild the same walls in the same places.
+                    sendData?.Invoke(NetworkMessageType.TRIANGLEDATA, createdWall.GetComponent<MeshFilter>().sharedMesh.triangles.SelectMany(BitConverter.GetBytes).ToArray());
+                    sendData?.Invoke(NetworkMessageType.VERTEXDATA, ExtensionStuff.SerializeMesh(createdWall.GetComponent<MeshFilter>().sharedMesh.vertices.Select(createdWall.transform.TransformPoint).ToArray()));
 
                     walls.Add(createdWall);
                     spawnPoints.Remove(spawnPoint);
